@@ -71,8 +71,7 @@ public class ChatManager : MonoBehaviour
     }
     private void OnLobbyInvite(Friend friend, Lobby lobby)
     {
-        // There is no space between the name and "invited".
-        SendSystemMessage(friend.Name +"invited you to their lobby  ");
+        SendSystemMessage(friend.Name + " invited you to their lobby");
     }
     private void OnLobbyMemberLeave(Lobby lobby, Friend friend)
     {

@@ -79,7 +79,7 @@ while ((input = Console.ReadLine()) != null && input.Trim() != "quit")
     }
     catch (Exception e) when (e is FormatException or IndexOutOfRangeException)
     {
-        Console.WriteLine("usage: host | enter | type TEXT | move H V | camera YAW | wait N | joins NAME | leaves NAME | says NAME TEXT | invites NAME | accept | quit");
+        Console.WriteLine("usage: host | enter | type TEXT | move H V | camera YAW | wait N | joins/leaves NAME | says NAME TEXT | invites NAME | accept | quit");
         continue;
     }
     for (int i = 0; i < frames; i++) Frame();

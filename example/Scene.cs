@@ -1,6 +1,7 @@
 // The engine's part: the scene as the Unity editor would hold it, and the local player that Netcode
 // spawns once the session runs.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Cinemachine;
 using Netcode.Transports.Facepunch;
@@ -51,10 +52,6 @@ public class Scene
         return script;
     }
 
-    public List<TextMeshProUGUI> ChatLines()
-    {
-        var lines = new List<TextMeshProUGUI>();
-        for (int i = 0; i < Lines.childCount; i++) lines.Add(Lines.GetChild(i).GetComponent<TextMeshProUGUI>());
-        return lines;
-    }
+    public List<TextMeshProUGUI> ChatLines() =>
+        Enumerable.Range(0, Lines.childCount).Select(i => Lines.GetChild(i).GetComponent<TextMeshProUGUI>()).ToList();
 }

@@ -15,7 +15,17 @@ public class Object
     // As in Unity, a destroyed object equals null.
     public static bool operator ==(Object a, Object b) => ReferenceEquals(a, b) || !Alive(a) && !Alive(b);
     public static bool operator !=(Object a, Object b) => !(a == b);
-    public static void Destroy(GameObject obj) => Application.Destroy(obj);
+    public static void Destroy(GameObject obj)
+    {
+        foreach (var script in obj.components.OfType<MonoBehaviour>())
+        {
+            script.Enable(false);
+            script.Send("OnDestroy");
+        }
+        obj.destroyed = true;
+        obj.components.ForEach(c => c.destroyed = true);
+        Application.objects.Remove(obj);
+    }
     public static void DontDestroyOnLoad(Object target) { }
     public static GameObject Instantiate(GameObject original, Transform parent)
     {
@@ -45,7 +55,6 @@ public class GameObject : Object
         components.Add(component);
         if (component is MonoBehaviour script)
         {
-            script.started = script.enabledNow = false;
             script.Send("Awake");
             if (!destroyed && activeSelf) script.Enable(true);
         }
@@ -111,22 +120,10 @@ public static class Application
 
     public static void Quit()
     {
-        foreach (var script in objects.SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList()) script.Send("OnApplicationQuit");
-        foreach (var obj in objects.ToList()) Destroy(obj);
+        Scripts().ForEach(script => script.Send("OnApplicationQuit"));
+        objects.ToList().ForEach(Object.Destroy);
         Input.keys.Clear();
         Input.axes.Clear();
-    }
-
-    internal static void Destroy(GameObject obj)
-    {
-        foreach (var script in obj.components.OfType<MonoBehaviour>())
-        {
-            script.Enable(false);
-            script.Send("OnDestroy");
-        }
-        obj.destroyed = true;
-        obj.components.ForEach(c => c.destroyed = true);
-        objects.Remove(obj);
     }
 }
 

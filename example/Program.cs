@@ -30,7 +30,7 @@ void Report()
 {
     foreach (var line in scene.ChatLines().Skip(shown)) Console.WriteLine($"[{(line.color.Equals(Scene.SystemColor) ? "system" : "player")}] {line.text}");
     shown = scene.Lines.childCount;
-    if (Session() != session) Console.WriteLine(session = Session());
+    if (Session() is var now && now != session) Console.WriteLine(session = now);
 }
 
 void Frame()

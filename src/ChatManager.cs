@@ -55,7 +55,7 @@ public class ChatManager : MonoBehaviour
         newMessage.GetComponent<TextMeshProUGUI>().text = msg;
         newMessage.GetComponent<TextMeshProUGUI>().color = _systemTextcolor;
     }
-    private void SendPlayerMessag(string msg, Friend friend)
+    private void SendPlayerMessage(string msg, Friend friend)
     {
         GameObject newMessage = Instantiate(_messagePrefab, _messagesContainer.transform);
         newMessage.GetComponent<TextMeshProUGUI>().text = friend.Name + ": " + msg;
@@ -67,7 +67,7 @@ public class ChatManager : MonoBehaviour
     }
     private void OnGameMessageReceived(Lobby lobby, Friend friend, string msg)
     {
-        SendPlayerMessag(msg, friend);
+        SendPlayerMessage(msg, friend);
     }
     private void OnLobbyInvite(Friend friend, Lobby lobby)
     {

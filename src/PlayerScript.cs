@@ -17,7 +17,7 @@ public class PlayerScript : NetworkBehaviour
     private float wavingDirection = 0.5f;
     private float groundDistance = 0.2f;
 
-    private float climgingRayLength = 1f;
+    private float climbingRayLength = 1f;
 
     private float turnSmoothness = 0.1f;
     [SerializeField] private CinemachineFreeLook myCamera;
